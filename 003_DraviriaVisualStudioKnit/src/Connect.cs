@@ -33,6 +33,23 @@ namespace Draviria.VisualStudio.Knit
       // empty
     }
 
+    /// <summary> Implements IDTExtensibility2::OnConnection </summary>
+    /// <param name="application">Root object of the host application.</param>
+    /// <param name="connectMode">Describes how the Add-in is being loaded.</param>
+    /// <param name="addInInst">Object representing this Add-in.</param>
+    /// <param name="custom">Host specific data.</param>
+    public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+    {
+      m_applicationObject = (DTE2)application;
+      m_addInInstance = (AddIn)addInInst;
+
+      // Registers COMMAND_NAME_KNIT, the command that the "knit" alias names.
+      object[] contextGUIDS = new object[] { };
+      Commands2 commands = (Commands2)m_applicationObject.Commands;
+      commands.AddNamedCommand2(m_addInInstance, "Knit", "Knit", "Knit the solution with a pattern", true, 59, ref contextGUIDS,
+        (int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled);
+    }
+
     /// <summary> Implements IDTExtensibility2::OnDisconnection </summary>
     /// <param name="disconnectMode">Describes how the Add-in is being unloaded.</param>
     /// <param name="custom">Host specific data.</param>

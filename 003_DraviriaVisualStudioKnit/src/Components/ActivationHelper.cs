@@ -23,7 +23,7 @@ namespace Draviria.VisualStudio.Knit.Components
 			else
 			{
 				typeName = typeAssemblyName.Substring(0, lastComma);
-				string assemblyName = typeAssemblyName.Substring(lastComma + 1);
+				string assemblyName = typeAssemblyName.Substring(lastComma + 1).Trim();
 				typeAssembly = Assembly.Load(assemblyName);
 				if (typeAssembly == null)
 					throw new ArgumentException(string.Format("Assembly \"{0}\" was not found.", typeAssemblyName));

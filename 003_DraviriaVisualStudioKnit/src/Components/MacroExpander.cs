@@ -261,7 +261,7 @@ namespace Draviria.VisualStudio.Knit.Components
           if (c >= m_macroSuffix.Length)
           {
             // found the end of the macro
-            string macroName = source.Substring(j, i - j - 1);
+            string macroName = source.Substring(j, i - j - m_macroSuffix.Length);
 
             // attempt to expand the macro
             string expansion = expandMacro(macroName);

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using Draviria.VisualStudio.Knit.Interface;
 
 namespace Draviria.VisualStudio.Knit.Pattern
 {
@@ -7,7 +8,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 	/// A named value whose text is the element's inner text.
 	/// </summary>
 	[Serializable]
-	public class KnitProperty : DefinitionItem
+	public class KnitProperty : DefinitionItem, IKnitProperty
 	{
 		private string m_value;
 		[XmlText]
