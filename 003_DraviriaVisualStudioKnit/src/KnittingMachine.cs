@@ -292,15 +292,16 @@ namespace Draviria.VisualStudio.Knit
       return appendElement(parent, name, attribute, value);
     }
 
-    private static string propertyValue(Properties properties, string name)
+    /// <summary> Adds the property's value under its name, where the project has it. </summary>
+    private static void addPropertyValue(Dictionary<string, string> values, Properties properties, string name)
     {
       try
       {
-        return Convert.ToString(properties.Item(name).Value);
+        values[name] = Convert.ToString(properties.Item(name).Value);
       }
       catch (ArgumentException)
       {
-        return null;
+        // the project has no such property
       }
     }
 
@@ -316,23 +317,20 @@ namespace Draviria.VisualStudio.Knit
       if (project.Properties != null)
       {
         foreach (string name in s_projectProperties)
-          values[name] = propertyValue(project.Properties, name);
+          addPropertyValue(values, project.Properties, name);
       }
       if (project.ConfigurationManager != null)
-        values[KConstants.Configuration.OutputPath] = propertyValue(project.ConfigurationManager.ActiveConfiguration.Properties, KConstants.Configuration.OutputPath);
+        addPropertyValue(values, project.ConfigurationManager.ActiveConfiguration.Properties, KConstants.Configuration.OutputPath);
       XmlElement properties = appendElement(projectElement, Elements.Properties);
       foreach (KeyValuePair<string, string> kvp in values)
-      {
-        if (kvp.Value != null)
-          appendElement(properties, Elements.Property, Attributes.Name, kvp.Key).InnerText = kvp.Value;
-      }
+        appendElement(properties, Elements.Property, Attributes.Name, kvp.Key).InnerText = kvp.Value;
 
       addItems(projectElement, project.ProjectItems);
 
       string outputPath, folder, fileName;
-      if (values.TryGetValue(KConstants.Configuration.OutputPath, out outputPath) && outputPath != null
-        && values.TryGetValue(KConstants.Project.LocalPath, out folder) && folder != null
-        && values.TryGetValue(KConstants.Project.OutputFileName, out fileName) && fileName != null)
+      if (values.TryGetValue(KConstants.Configuration.OutputPath, out outputPath)
+        && values.TryGetValue(KConstants.Project.LocalPath, out folder)
+        && values.TryGetValue(KConstants.Project.OutputFileName, out fileName))
       {
         string assemblyPath = Path.Combine(Path.Combine(localPath(folder), localPath(outputPath)), fileName);
         if (File.Exists(assemblyPath))

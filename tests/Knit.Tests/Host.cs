@@ -72,17 +72,23 @@ namespace Draviria.VisualStudio.Knit.Tests
     }
 
     /// <summary> Opens the solution, once, when the host was asked to. </summary>
-    public KnittingMachine Machine()
+    private void open()
     {
       if (m_open && !Dte.Solution.IsOpen)
         Dte.Solution.Open(Path.Combine(Folder, "Test.sln"));
-      return m_open ? new KnittingMachine(Dte) : null;
+    }
+
+    /// <summary> A knitting machine over the opened solution. </summary>
+    public KnittingMachine Machine()
+    {
+      open();
+      return new KnittingMachine(Dte);
     }
 
     /// <summary> Runs a Command Window line and returns what the output window printed. </summary>
     public string Run(string line)
     {
-      Machine();
+      open();
       TextWriter console = Console.Out;
       StringWriter output = new StringWriter();
       Console.SetOut(output);
