@@ -16,14 +16,14 @@ namespace Draviria.VisualStudio.Knit.Tests
     {
       using (Host host = new Host()
         .Write("Knit/name.xslt", Xslt + "<xsl:param name=\"greeting\"/><xsl:template match=\"/\"><xsl:message><xsl:value-of select=\"$greeting\"/></xsl:message>"
-          + "<xsl:value-of select=\"knit:OutputFile('side.txt', /skein/solution)\"/>Solution <xsl:value-of select=\"/skein/solution/@name\"/></xsl:template></xsl:stylesheet>")
+          + "<xsl:value-of select=\"knit:OutputFile('side.txt', /skein/solution)\"/>Solution<xsl:text> </xsl:text><xsl:value-of select=\"/skein/solution/@name\"/><xsl:text>&#10;</xsl:text></xsl:template></xsl:stylesheet>")
         .Pattern("Stitch", "<stitch uri=\"[$SolutionDir$]Knit/name.xslt\" output-path=\"Out/[$File$].txt\"/>",
           "<Properties><KnitProperty name=\"greeting\">Hi from the pattern</KnitProperty></Properties><options><option name=\"File\" default-value=\"Name\"/></options>"))
       {
         string output = host.Run("knit Stitch");
         Assert.Contains("Knit> Hi from the pattern", output);
         Assert.Contains("Knit> Generated file \"Name.txt\"", output);
-        Assert.Equal("Solution Test", host.Read("Name.txt"));
+        Assert.Equal("Solution Test\n", host.Read("Name.txt"));
         Assert.StartsWith("<solution name=\"Test\"", host.Read("side.txt"));
       }
     }

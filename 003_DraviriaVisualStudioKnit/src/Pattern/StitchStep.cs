@@ -98,7 +98,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 					readerSettings.XmlResolver = null;
 					XPathDocument stylesheet;
 					using (XmlReader stylesheetReader = XmlReader.Create(stylesheetStream, readerSettings))
-						stylesheet = new XPathDocument(stylesheetReader);
+						stylesheet = new XPathDocument(stylesheetReader, XmlSpace.Preserve);
 
 					// Passing true enables debug compilation of the stylesheet.
 					XslCompiledTransform transform = new XslCompiledTransform(true);
