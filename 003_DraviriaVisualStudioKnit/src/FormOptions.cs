@@ -75,7 +75,7 @@ namespace Draviria.VisualStudio.Knit
 
         optionControl.Initialize(m_knittingMachine);
         optionControl.Required = option.Required;
-        optionControl.Value = m_knittingMachine.Options[option.Name] ?? option.DefaultValue;
+        optionControl.Value = m_knittingMachine.OptionValue(option);
         int row = m_optionControls.Count;
         if (optionControl.SupportsLabeling)
           optionControl.Label = option.Label;

@@ -226,7 +226,7 @@ namespace Draviria.VisualStudio.Knit
     }
 
     /// <summary> The option's stored value, else its default value. </summary>
-    private string optionValue(KnitOption option)
+    public string OptionValue(KnitOption option)
     {
       return m_options[option.Name] ?? option.DefaultValue;
     }
@@ -264,7 +264,7 @@ namespace Draviria.VisualStudio.Knit
 
       XmlElement options = appendElement(root, Elements.Options);
       foreach (KnitOption option in allOptions())
-        appendElement(options, Elements.Option, Attributes.Name, option.Name).InnerText = optionValue(option) ?? string.Empty;
+        appendElement(options, Elements.Option, Attributes.Name, option.Name).InnerText = OptionValue(option) ?? string.Empty;
 
       appendElement(root, Elements.Outputs);
       return skein;
@@ -507,7 +507,7 @@ namespace Draviria.VisualStudio.Knit
       macros["SolutionDir"] = solutionFolder + Path.DirectorySeparatorChar;
       macros["SolutionID"] = m_options.SolutionID.ToString();
       foreach (KnitOption option in allOptions())
-        macros[option.Name] = optionValue(option);
+        macros[option.Name] = OptionValue(option);
 
       MacroExpander expander = new MacroExpander(macros);
       expander.MacroPrefix = MACRO_PREFIX;
