@@ -156,6 +156,11 @@ namespace EnvDTE
       get { return new EditPoint(m_document, 0); }
     }
 
+    public TextPoint EndPoint
+    {
+      get { return new EditPoint(m_document, m_document.Text.Length); }
+    }
+
     public TextSelection Selection { get; private set; }
   }
 

@@ -1,7 +1,9 @@
 using System;
+using System.CodeDom.Compiler;
 using System.IO;
 using EnvDTE;
 using Draviria.VisualStudio.Knit.Components;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace Draviria.VisualStudio.Knit.Tests
@@ -46,17 +48,42 @@ namespace Draviria.VisualStudio.Knit.Tests
     [Fact]
     public void AScriptIsCompiledWithItsUsingsAndRunsWithTheMachinesServices()
     {
-      using (Host host = new Host().Pattern("Script",
-        "<script><using><Namespace>System.Text</Namespace><AssemblyName>System.dll</AssemblyName></using>"
-        + "<body>StringBuilder text = new StringBuilder(parameters[\"who\"]);"
-        + " DefaultOutputPane.WriteLine(text.Append(\" in \").Append(ExpandMacros(\"[$SolutionFileName$]\")).ToString());"
-        + " DefaultOutputPane.WriteLine(\"projects: \" + XPath(\"count(//project)\"));</body></script>",
-        "<Properties><KnitProperty name=\"who\">script</KnitProperty></Properties>"))
+      using (Host host = new Host().Write("Knit/knit.xml", "<knit xmlns=\"http://midatra.com/namespaces/visualstudio/knit\">"
+        + "<languages><language name=\"C#\" provider=\"Microsoft.CSharp.CSharpCodeProvider, System\"/></languages><load-paths><load-path path=\"Lib\"/></load-paths></knit>"))
       {
+        // an assembly that only the load path holds
+        string library = Path.Combine(Directory.CreateDirectory(Path.Combine(host.Folder, "Lib")).FullName, "Greeting.dll");
+        Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(new string[0], library),
+          "namespace Greeting { public static class Words { public static string Hello() { return \"hello from the load path\"; } } }").Errors);
+        host.Pattern("Script",
+          "<script><using><Namespace>System.Text</Namespace><AssemblyName>System.dll</AssemblyName></using>"
+          + "<using><Namespace>Greeting</Namespace><AssemblyName>" + library + "</AssemblyName></using>"
+          + "<body>StringBuilder text = new StringBuilder(parameters[\"who\"]);"
+          + " DefaultOutputPane.WriteLine(text.Append(\" in \").Append(ExpandMacros(\"[$SolutionFileName$]\")).ToString());"
+          + " DefaultOutputPane.WriteLine(Words.Hello());"
+          + " DefaultOutputPane.WriteLine(\"projects: \" + XPath(\"count(//project)\"));</body></script>",
+          "<Properties><KnitProperty name=\"who\">script</KnitProperty></Properties>");
+
         string output = host.Run("knit Script");
         Assert.Contains("Knit> script in Test.sln", output);
+        Assert.Contains("Knit> hello from the load path", output);
         Assert.Contains("Knit> projects: 1", output);
         Assert.Contains("Knit> Knit succeeded.", output);
+      }
+    }
+
+    [Fact]
+    public void AScriptCreatesAFileOnceAndAppendsToItsEnd()
+    {
+      const string open = "using (IKnitFile file = OpenFile(\"General\\\\Text File\", \"Log.txt\", System.IO.FileMode.";
+      using (Host host = new Host().Pattern("Log", "<script name=\"create\"><body>" + open + "CreateNew)) file.Append(\"first\\n\");</body></script>"
+        + "<script name=\"append\"><body>" + open + "Append)) file.Append(\"second\\n\");</body></script>"
+        + "<script name=\"again\"><body>" + open + "CreateNew)) file.Append(\"lost\");</body></script>"))
+      {
+        string output = host.Run("knit Log");
+        Assert.Equal("first\nsecond\n", host.Read("Log.txt"));
+        Assert.Contains("Knit> File already exists", output);
+        Assert.Contains("Knit> Knit failed.", output);
       }
     }
 
@@ -90,11 +117,14 @@ namespace Draviria.VisualStudio.Knit.Tests
     [Fact]
     public void ExecuteRunsTheProgramWithExpandedArgumentsAndWritesItsOutput()
     {
-      using (Host host = new Host().Pattern("Execute", "<execute name=\"echo\" command=\"echo\" arguments=\"made [$SolutionFileName$]\" directory=\"[$SolutionDir$]\"/>"))
+      using (Host host = new Host().Pattern("Execute", "<execute name=\"echo\" command=\"echo\" arguments=\"made [$SolutionFileName$]\" directory=\"[$SolutionDir$]\"/>"
+        + "<execute name=\"many\" command=\"seq\" arguments=\"100000\"/>"))
       {
         string output = host.Run("knit Execute");
         Assert.Contains("Knit> >echo made Test.sln", output);
         Assert.Contains("Knit> made Test.sln\n", output);
+        // more output than a pipe holds
+        Assert.Contains("Knit> 100000\n", output);
       }
     }
 

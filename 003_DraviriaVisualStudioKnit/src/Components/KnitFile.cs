@@ -71,17 +71,19 @@ namespace Draviria.VisualStudio.Knit.Components {
                 // to creating a new file, as OpenOrCreate does.
                 case FileMode.Truncate:
                 case FileMode.Append:
+                case FileMode.CreateNew:
                     // try to find existing file
                     m_projectItem = findSolutionProjectItemByName(applicationObject.Solution, fileName);
                     break;
             }
-            // CreateNew always throws, even when no file with this name exists.
-            if (fileMode == FileMode.CreateNew) {
+            // CreateNew throws when a file with this name exists.
+            if (fileMode == FileMode.CreateNew && m_projectItem != null) {
                 throw new InvalidOperationException("File already exists");
             }
             if (m_projectItem == null) {
                 switch (fileMode) {
                     case FileMode.Create:
+                    case FileMode.CreateNew:
                     case FileMode.OpenOrCreate:
                     case FileMode.Truncate:
                     case FileMode.Append:
@@ -168,7 +170,7 @@ namespace Draviria.VisualStudio.Knit.Components {
         public void Append(string content) {
             if (m_editPoint == null) {
                 // first append
-                m_editPoint = m_textDocument.StartPoint.CreateEditPoint();
+                m_editPoint = m_textDocument.EndPoint.CreateEditPoint();
             }
             m_editPoint.Insert(content);
         }

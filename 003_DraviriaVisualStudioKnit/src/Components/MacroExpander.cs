@@ -355,10 +355,12 @@ namespace Draviria.VisualStudio.Knit.Components
         {
           // copy the part of the open sequence that turned out not to start a macro
           result.Append(m_macroPrefix, 0, c);
+          // The character that broke a match is tested again as the start of a new open sequence.
+          if (c > 0)
+            i--;
+          else
+            result.Append(ch);
           c = 0;
-          // The character that broke the match is copied without being tested as the start of a
-          // new open sequence.
-          result.Append(ch);
         }
       }
 

@@ -64,8 +64,8 @@ namespace Draviria.VisualStudio.Knit.Pattern
 			// The step is stored so the data-received handlers can reach the output pane.
 			m_knittingMachine = knittingMachine;
 
-			// Check name
-			if (string.IsNullOrEmpty(this.Name)) {
+			// Check command
+			if (string.IsNullOrEmpty(m_command)) {
 				throw new ArgumentException("command name is empty");
 			}
 
@@ -73,7 +73,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 			Process process = new Process();
 			process.EnableRaisingEvents = true;
 			// These handlers only fire if BeginOutputReadLine or BeginErrorReadLine is called.
-			// Output is instead read synchronously below.
+			// Output is instead read from the streams below.
 			process.ErrorDataReceived += process_ErrorDataReceived;
 			process.OutputDataReceived += process_OutputDataReceived;
 			string command = knittingMachine.ExpandMacros(m_command);
@@ -97,14 +97,13 @@ namespace Draviria.VisualStudio.Knit.Pattern
 			// Start returns false when an existing process is reused, for example through the
 			// shell. Failure to launch throws instead of returning false.
 			if (process.Start()) {
-                // Waiting before reading redirected streams can deadlock if the child fills a pipe
-                // buffer.
-                process.WaitForExit();
                 if (!m_useShell)
 				{
-					// Read stdOut and stdErr
-					stdErr = process.StandardError.ReadToEnd();
+					// Read stdOut and stdErr, stdErr on the side, so that the child never waits on a
+					// full pipe
+					System.Threading.Tasks.Task<string> stdErrReader = process.StandardError.ReadToEndAsync();
 					stdOut = process.StandardOutput.ReadToEnd();
+					stdErr = stdErrReader.Result;
 
 					// Dump standard error and standard out
 					if (!string.IsNullOrEmpty(stdErr)) {
@@ -114,10 +113,13 @@ namespace Draviria.VisualStudio.Knit.Pattern
 						knittingMachine.DefaultOutputPane.Write(stdOut);
 					}
 				}
+                process.WaitForExit();
+                process.Dispose();
 
 				// Success means the process started; the exit code is not examined.
 				return this.ProcessDisposition(true);
 			}
+			process.Dispose();
 			return this.ProcessDisposition(false);
 		}
 

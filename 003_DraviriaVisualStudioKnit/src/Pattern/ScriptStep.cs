@@ -239,9 +239,9 @@ namespace Draviria.VisualStudio.Knit.Pattern
                     if (scriptAssembly != null)
                     {
                         string fullExecuteScriptStepClassName = samples.Name + "." + this.Name;
-                        // The handler is attached only while the instance is created, so
-                        // dependencies of the script assembly are resolved through the knitting
-                        // machine during construction only.
+                        // The handler is attached while the instance is created and, in Execute,
+                        // while it runs, so dependencies of the script assembly are resolved
+                        // through the knitting machine.
                         AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                         try
                         {
@@ -296,7 +296,15 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				m_compileScript.Initialize(knittingMachine);
 			}
 
-			return m_compileScript.Execute(knittingMachine, skein, parameters);
+			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+			try
+			{
+				return m_compileScript.Execute(knittingMachine, skein, parameters);
+			}
+			finally
+			{
+				AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+			}
 		}
     }
 }
