@@ -22,13 +22,13 @@ namespace Draviria.VisualStudio.Knit.Tests
     [Fact]
     public void TheSkeinDescribesTheSampleWebPartProjectAndItsBuiltAssembly()
     {
-      string sample = Path.Combine(Host.Repository, "001_DraviriaVisualStudioKnitSamplePr", "Draviria.VisualStudio.Knit.SampleProject.csproj");
+      string sample = Path.Combine(Host.Repository, "Draviria.VisualStudio.Knit.SampleProject", "Draviria.VisualStudio.Knit.SampleProject.csproj");
       using (Host host = new Host(solution(sample)).Pattern("Skein", "<message text=\"done\"/>"))
       {
         host.Run("knit Skein");
         XmlNode project = host.Skein().SelectSingleNode("/skein/solution/project[@name='Draviria.VisualStudio.Knit.SampleProject']");
         Assert.Equal("Draviria.VisualStudio.Knit.SampleProject.dll", project.SelectSingleNode("properties/property[@name='OutputFileName']").InnerText);
-        Assert.NotNull(project.SelectSingleNode("folder[@name='src']/file[@name='TestWebPart.cs']"));
+        Assert.NotNull(project.SelectSingleNode("file[@name='TestWebPart.cs']"));
         XmlNode type = project.SelectSingleNode("assembly[@name='Draviria.VisualStudio.Knit.SampleProject']/type[@name='TestWebPart']");
         Assert.Equal("System.Web.UI.WebControls.WebParts.WebPart", type.Attributes["base-type"].Value);
         Assert.Equal("Pre Processing", type.SelectSingleNode("member-property[@name='PreProcessing']"
