@@ -14,16 +14,16 @@ namespace Draviria.VisualStudio.Knit.Components
 		{
 			string typeName;
 			Assembly typeAssembly;
-			int lastComma = typeAssemblyName.IndexOf(',');
-			if (lastComma < 0)
+			int firstComma = typeAssemblyName.IndexOf(',');
+			if (firstComma < 0)
 			{
 				typeName = typeAssemblyName;
 				typeAssembly = Assembly.GetExecutingAssembly();
 			}
 			else
 			{
-				typeName = typeAssemblyName.Substring(0, lastComma);
-				string assemblyName = typeAssemblyName.Substring(lastComma + 1).Trim();
+				typeName = typeAssemblyName.Substring(0, firstComma);
+				string assemblyName = typeAssemblyName.Substring(firstComma + 1).Trim();
 				typeAssembly = Assembly.Load(assemblyName);
 				if (typeAssembly == null)
 					throw new ArgumentException(string.Format("Assembly \"{0}\" was not found.", typeAssemblyName));

@@ -8,7 +8,7 @@ namespace Draviria.VisualStudio.Knit.Components
   /// <remarks>
   ///   <para>
   ///     This class is used to expand property style macros in
-  ///     string legacyValues. Macros have the format $(macroName)
+  ///     string values. Macros have the format $(macroName)
   ///     and are recursively expanded with substitution of the
   ///     value of the specified paramter in its place.
   ///   </para>
@@ -214,9 +214,9 @@ namespace Draviria.VisualStudio.Knit.Components
     /// <summary> Parse a potential macro </summary>
     /// <remarks>
     ///   <para>
-    ///     Assumes expression has begun in the legacyValues with an open
+    ///     Assumes expression has begun in the source with an open
     ///     macro sequence and attempts to parse the macro expression
-    ///     from the legacyValues, expand it, and return it.
+    ///     from the source, expand it, and return it.
     ///   </para>
     /// </remarks>
     private string parseMacro(string source, ref int i)
@@ -227,11 +227,11 @@ namespace Draviria.VisualStudio.Knit.Components
       // current position within the close macro sequence
       int c = 0;
 
-      // for all characters in the legacyValues starting after
+      // for all characters in the source starting after
       // the open sequence
       while (i < source.Length)
       {
-        // get the next character in the legacyValues
+        // get the next character in the source
         char n = source[i++];
 
         // test for and process balanced expressions
@@ -291,12 +291,12 @@ namespace Draviria.VisualStudio.Knit.Components
     }
 
     // expand -- expand macros
-    /// <summary> Expand all macros within the given legacyValues </summary>
+    /// <summary> Expand all macros within the given source </summary>
     /// <remarks>
     ///   <para>
     ///     Expands macros into their referents to return the value
     ///     of the macro. Macros a text replacement constructs, they
-    ///     do not provide any storage of legacyValues.
+    ///     do not provide any storage of values.
     ///   </para>
     ///   
     ///   <para>
@@ -343,7 +343,7 @@ namespace Draviria.VisualStudio.Knit.Components
             }
             else
             {
-              // append the macro legacyValues to the output
+              // append the macro expansion to the output
               result.Append(macroExpansion);
             }
 
@@ -370,7 +370,7 @@ namespace Draviria.VisualStudio.Knit.Components
       return result.ToString();
     }
 
-    ///<summary>Expand all macros mentioned in the legacyValues</summary>
+    ///<summary>Expand all macros mentioned in the source</summary>
     /// <remarks>
     ///   <para>
     ///     This method temporary substitutes the parameters specified

@@ -119,10 +119,10 @@ namespace Draviria.VisualStudio.Knit.Pattern
 					// messages, but its text is discarded.
 					if (!String.IsNullOrEmpty(m_outputPath))
 					{
-						using (IKnitFile knitTemplate = knittingMachine.OpenFile("General\\Text File", outputFileName, System.IO.FileMode.Truncate))
+						using (IKnitFile outputFile = knittingMachine.OpenFile("General\\Text File", outputFileName, System.IO.FileMode.Truncate))
 						{
-							knitTemplate.Append(writer.ToString());
-                            knittingMachine.AddOutputToSkein(Name, "file-name", knitTemplate.Path);
+							outputFile.Append(writer.ToString());
+                            knittingMachine.AddOutputToSkein(Name, "file-name", outputFile.Path);
                         }
 						knittingMachine.DefaultOutputPane.WriteLine("Generated file \"{0}\" from template \"{1}\"", outputFileName, uri);
 					}

@@ -11,7 +11,7 @@ namespace Draviria.VisualStudio.Knit.Components.OptionControls
     /// </summary>
     public class CheckBoxOptionControl : OptionControlBase
     {
-		private const string REQUIRED_PREFIX = "*";
+		private const string REQUIRED_SUFFIX = "*";
 
 		private CheckBox cbxValue;
 		private System.ComponentModel.IContainer components = null;
@@ -78,7 +78,7 @@ namespace Draviria.VisualStudio.Knit.Components.OptionControls
 			get { return cbxValue.Text; }
 			// The required marker is appended when the label is set, so setting Required later
 			// does not update a label that is already showing.
-			set { cbxValue.Text = value + (Required ? REQUIRED_PREFIX : String.Empty); }
+			set { cbxValue.Text = value + (Required ? REQUIRED_SUFFIX : String.Empty); }
 		}
 
 		public override object GetToolTipEnabledControl()
