@@ -80,7 +80,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 		/// Defaults to C#; the name is passed unchanged to GetLanguageProvider, which returns null
 		/// for an unknown language and makes compilation yield no script.
 		/// </summary>
-		private string m_language = "C#";
+		private string m_language = KConstants.Script.CSharp;
 		private string m_body;
 		private bool m_debug = false;
 		private List<NamespaceReference> m_namespaceReferences;
@@ -88,7 +88,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 		/// Compiled once on the first Execute and reused afterwards, so edits to Body or the usings
 		/// after that first run have no effect on this instance.
 		/// </summary>
-		private CompiledScriptBase m_compileScript;
+		private CompiledScriptBase m_compiledScript;
 		private KnittingMachine m_knittingMachine;
 
 		/// <summary>
@@ -103,34 +103,33 @@ namespace Draviria.VisualStudio.Knit.Pattern
 			CodeCompileUnit compileUnit = new CodeCompileUnit();
 
 			// Declare a new namespace.
-			CodeNamespace samples = new CodeNamespace(this.GetType().Namespace + ".Script");
+			CodeNamespace scriptNamespace = new CodeNamespace(this.GetType().Namespace + ".Script");
 
 			// Add namespace imports.
-			samples.Imports.Add(new CodeNamespaceImport("System"));
+			scriptNamespace.Imports.Add(new CodeNamespaceImport("System"));
 			// These imports match the types used in the generated Execute signature, so scripts
 			// can name them without qualification.
-			samples.Imports.Add(new CodeNamespaceImport(typeof(IKnittingMachine).Namespace));
-			samples.Imports.Add(new CodeNamespaceImport(typeof(CompiledScriptBase).Namespace));
-			samples.Imports.Add(new CodeNamespaceImport(typeof(System.Xml.XmlDocument).Namespace));
-			samples.Imports.Add(new CodeNamespaceImport(typeof(IDictionary<string, string>).Namespace));
+			scriptNamespace.Imports.Add(new CodeNamespaceImport(typeof(IKnittingMachine).Namespace));
+			scriptNamespace.Imports.Add(new CodeNamespaceImport(typeof(CompiledScriptBase).Namespace));
+			scriptNamespace.Imports.Add(new CodeNamespaceImport(typeof(System.Xml.XmlDocument).Namespace));
+			scriptNamespace.Imports.Add(new CodeNamespaceImport(typeof(IDictionary<string, string>).Namespace));
 			// A user namespace already in the import list is skipped, so duplicates in the pattern
 			// produce only one using.
 			if (m_namespaceReferences != null)
 			{
 				foreach (NamespaceReference namespaceReference in m_namespaceReferences)
 				{
-					NamespaceReference reference = namespaceReference;
 					bool found = false;
-					foreach (CodeNamespaceImport codeNamespaceImport in samples.Imports)
+					foreach (CodeNamespaceImport codeNamespaceImport in scriptNamespace.Imports)
 					{
-						if (codeNamespaceImport.Namespace == reference.Namespace)
+						if (codeNamespaceImport.Namespace == namespaceReference.Namespace)
 						{
 							found = true;
 							break;
 						}
 					}
 					if (!found)
-						samples.Imports.Add(new CodeNamespaceImport(reference.Namespace));
+						scriptNamespace.Imports.Add(new CodeNamespaceImport(namespaceReference.Namespace));
 				}
 			}
 
@@ -158,10 +157,10 @@ namespace Draviria.VisualStudio.Knit.Pattern
 			executeScriptStepClass.Members.Add(executeMethod);
 
 			// Add the new type to the namespace type collection.
-			samples.Types.Add(executeScriptStepClass);
+			scriptNamespace.Types.Add(executeScriptStepClass);
 
 			// Add the new namespace to the compile unit.
-			compileUnit.Namespaces.Add(samples);
+			compileUnit.Namespaces.Add(scriptNamespace);
 
 			// Get a language provider.
 			CodeDomProvider codeProvider = knittingMachine.GetLanguageProvider(m_language);
@@ -198,18 +197,17 @@ namespace Draviria.VisualStudio.Knit.Pattern
                 {
                     foreach (NamespaceReference namespaceReference in m_namespaceReferences)
                     {
-                        NamespaceReference reference = namespaceReference;
                         bool found = false;
-                        foreach (string codeNamespaceImport in parameters.ReferencedAssemblies)
+                        foreach (string referencedAssembly in parameters.ReferencedAssemblies)
                         {
-                            if (codeNamespaceImport == reference.AssemblyName)
+                            if (referencedAssembly == namespaceReference.AssemblyName)
                             {
                                 found = true;
                                 break;
                             }
                         }
                         if (!found)
-                            parameters.ReferencedAssemblies.Add(reference.AssemblyName);
+                            parameters.ReferencedAssemblies.Add(namespaceReference.AssemblyName);
                     }
                 }
 
@@ -238,7 +236,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
                     Assembly scriptAssembly = results.CompiledAssembly;
                     if (scriptAssembly != null)
                     {
-                        string fullExecuteScriptStepClassName = samples.Name + "." + this.Name;
+                        string fullExecuteScriptStepClassName = scriptNamespace.Name + "." + this.Name;
                         // The handler is attached while the instance is created and, in Execute,
                         // while it runs, so dependencies of the script assembly are resolved
                         // through the knitting machine.
@@ -286,20 +284,20 @@ namespace Draviria.VisualStudio.Knit.Pattern
 		/// <returns>Return the label id of the next step to execute.</returns>
 		public override string Execute(IKnittingMachine knittingMachine, XmlDocument skein, IDictionary<string, string> parameters)
 		{
-			if (m_compileScript == null)
+			if (m_compiledScript == null)
 			{
-				m_compileScript = this.compileScript(knittingMachine);
+				m_compiledScript = this.compileScript(knittingMachine);
 				// Compilation failure goes through the failure disposition instead of throwing,
 				// and it is retried on the next Execute because the field stays null.
-				if (m_compileScript == null)
+				if (m_compiledScript == null)
 					return this.ProcessDisposition(false);
-				m_compileScript.Initialize(knittingMachine);
+				m_compiledScript.Initialize(knittingMachine);
 			}
 
 			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 			try
 			{
-				return m_compileScript.Execute(knittingMachine, skein, parameters);
+				return m_compiledScript.Execute(knittingMachine, skein, parameters);
 			}
 			finally
 			{
