@@ -79,10 +79,9 @@ namespace Draviria.VisualStudio.Knit.Pattern
 					if (m_stepDefinition == null)
 					{
 						// Not on owning pattern; try pattern at knitting machine.
-						KnittingMachine km = knittingMachine as KnittingMachine;
 						// Falls back to the knitting machine definitions and throws here when the
 						// name is found in neither.
-						m_stepDefinition = findStepDefinition(km.Definition.StepDefinitions, m_definitionName, true);
+						m_stepDefinition = findStepDefinition(m_knittingMachine.Definition.StepDefinitions, m_definitionName, true);
 					}
 				}
 

@@ -131,8 +131,8 @@ namespace Draviria.VisualStudio.Knit.Pattern
 						item.OnDeserialization(sender);
 					}
 				}
-			} catch (Exception scenarioDefinitionException) {
-				throw new Exception("Error in definition item \"" + this.Name + "\"", scenarioDefinitionException);
+			} catch (Exception ex) {
+				throw new Exception("Error in definition item \"" + this.Name + "\"", ex);
 			}
 		}
 	}

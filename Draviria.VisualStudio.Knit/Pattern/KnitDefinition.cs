@@ -97,23 +97,19 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				base.Parent = value;
 
 				// Play across our children
-				DefinitionItem definition;
 				if (m_options != null) {
 					foreach (KnitOption e in m_options) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
 				if (m_languages != null) {
 					foreach (LanguageDefinition e in m_languages) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
 				if (m_stepDefinitions != null) {
 					foreach (StepDefinition e in m_stepDefinitions) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
 			}
@@ -127,27 +123,23 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				Parent = null; // We are the root
 				// Reconfigure any variables that need special loading
 				base.OnDeserialization(sender);
-				DefinitionItem definition;
 				if (m_options != null) {
 					foreach (KnitOption e in m_options) {
-						definition = e;
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 					}
 				}
 				if (m_languages != null) {
 					foreach (LanguageDefinition e in m_languages) {
-						definition = e;
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 					}
 				}
 				if (m_stepDefinitions != null) {
 					foreach (StepDefinition e in m_stepDefinitions) {
-						definition = e;
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 					}
 				}
-			} catch (Exception scenarioDefinitionException) {
-				throw new Exception("Error in process-definition \"" + this.Name + "\"", scenarioDefinitionException);
+			} catch (Exception ex) {
+				throw new Exception("Error in process-definition \"" + this.Name + "\"", ex);
 			}
 		}
 	}

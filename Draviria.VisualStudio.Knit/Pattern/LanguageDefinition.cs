@@ -28,8 +28,6 @@ namespace Draviria.VisualStudio.Knit.Pattern
 
     internal CodeDomProvider CreateProviderInstance(IKnittingMachine knittingMachine)
     {
-      string defaultAssemblyName = typeof(CSharpCodeProvider).Assembly.FullName;
-
       try
       {
         // The provider string is handed to ActivationHelper. If creation fails, the error is

@@ -94,9 +94,9 @@ namespace Draviria.VisualStudio.Knit.Pattern
 		/// This may return null for a document that is not a pattern, and the next line would then
 		/// throw.
 		/// </summary>
-		public static PatternDefinition Load(Stream Stream)
+		public static PatternDefinition Load(Stream stream)
 		{
-			PatternDefinition definition = serializer.Deserialize(Stream) as PatternDefinition;
+			PatternDefinition definition = serializer.Deserialize(stream) as PatternDefinition;
 			definition.OnDeserialization(serializer);
 			return definition;
 		}
@@ -116,25 +116,20 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				base.Parent = value;
 
 				// Play across our children
-				DefinitionItem definition;
-				
 				if (m_stepDefinitions != null) {
 					foreach (StepDefinition e in m_stepDefinitions) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
 				if (m_steps != null) {
 					foreach (PatternStep e in m_steps) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
                 //set the parents of options which are children of the pattern defintion
                 if (m_options != null) {
 					foreach (KnitOption e in m_options) {
-						definition = e;
-						definition.Parent = this;
+						e.Parent = this;
 					}
 				}
             }
@@ -148,18 +143,14 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				Parent = null;	// We are the root
 				// Run the base
 				base.OnDeserialization(sender);
-				DefinitionItem definition;
-
 				if (m_stepDefinitions != null) {
 					foreach (StepDefinition e in m_stepDefinitions) {
-						definition = e;
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 					}
 				}
 				if (m_options != null) {
 					foreach (KnitOption e in m_options) {
-						definition = e;
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 					}
 				}
 				// The default name is assigned before validation, so unnamed steps pass the name
@@ -167,20 +158,19 @@ namespace Draviria.VisualStudio.Knit.Pattern
 				if (m_steps != null) {
 					int index = 0;
 					foreach (PatternStep e in m_steps) {
-						definition = e;
-						if (string.IsNullOrEmpty(definition.Name)) {
+						if (string.IsNullOrEmpty(e.Name)) {
 							// Provide a default name
-							definition.Name = STEP_NAME_PREFIX + index;
+							e.Name = STEP_NAME_PREFIX + index;
 						}
-						definition.OnDeserialization(sender);
+						e.OnDeserialization(sender);
 						index++;
 					}
 				}
 
 				// This is reached only if every child validated; any exception leaves Valid false.
 				m_valid = true;
-			} catch (Exception scenarioDefinitionException) {
-				throw new Exception("Error in process-definition \"" + this.Name + "\"", scenarioDefinitionException);
+			} catch (Exception ex) {
+				throw new Exception("Error in process-definition \"" + this.Name + "\"", ex);
 			}
 		}
 
@@ -212,7 +202,7 @@ namespace Draviria.VisualStudio.Knit.Pattern
 
         private IKnitProperty converter(KnitProperty property)
         {
-            return property as IKnitProperty;
+            return property;
         }
 
         ICollection<IKnitProperty> IPatternDefinition.Properties {

@@ -42,7 +42,7 @@ namespace Draviria.VisualStudio.Knit.Components.OptionControls {
 				// The constructor throws on any text that is not a GUID in one of its accepted
 				// layouts, and the catch turns that into false. The parsed value itself is not
 				// kept.
-				Guid g = new Guid(Value);
+				new Guid(Value);
 				return true;
 			}
 			catch {
