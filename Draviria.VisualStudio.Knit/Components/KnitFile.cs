@@ -89,7 +89,7 @@ namespace Draviria.VisualStudio.Knit.Components {
                     case FileMode.Append:
                         m_window = applicationObject.ItemOperations.NewFile(template, fileName, Constants.vsViewKindCode);
                         m_projectItem = m_window.ProjectItem;
-                        stats.Increment("Solution", "Total Files Created");
+                        stats.Increment(KConstants.Stats.Scope.Solution, KConstants.Stats.TotalFilesCreated);
                         break;
                     case FileMode.Open:
                     default:
@@ -97,7 +97,7 @@ namespace Draviria.VisualStudio.Knit.Components {
                 }
             } else {
                 m_window = m_projectItem.Open(Constants.vsViewKindCode);
-                stats.Increment("Solution", "Total Files Updated");
+                stats.Increment(KConstants.Stats.Scope.Solution, KConstants.Stats.TotalFilesUpdated);
             }
 
             // The text document is taken from the active document, not from m_window, so this
