@@ -25,9 +25,7 @@ namespace Draviria.VisualSudio.Knit.Extension
             // message box may show no text; only a missing key keeps the greeting.
             if (parameters.ContainsKey("message"))
             {
-                // The lookup already yields a string, so the cast never changes or nulls the
-                // value.
-                message = parameters["message"] as string;
+                message = parameters["message"];
             }
 
             // display the message
